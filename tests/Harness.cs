@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -61,6 +63,11 @@ namespace dBadgeFirmwareUpgrade.Tests
                 }
             }
             throw new MissingMemberException(name);
+        }
+
+        public static void Set(object owner, string name, object value)
+        {
+            owner.GetType().GetField(name, Any).SetValue(owner, value);
         }
 
         public static object Call(object owner, string name, params object[] args)
@@ -237,7 +244,20 @@ namespace dBadgeFirmwareUpgrade.Tests
         {
             // Each start makes a new main form, as a new process would.
             typeof(MainForm).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-            main = UiThread.Run(() => typeof(MainForm).Assembly.EntryPoint.Invoke(null, new object[] { args }));
+            main = UiThread.Run(() =>
+            {
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                CultureInfo uiCulture = Thread.CurrentThread.CurrentUICulture;
+                try
+                {
+                    return typeof(MainForm).Assembly.EntryPoint.Invoke(null, new object[] { args });
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                    Thread.CurrentThread.CurrentUICulture = uiCulture;
+                }
+            });
         }
 
         /// <summary>
@@ -355,7 +375,39 @@ namespace dBadgeFirmwareUpgrade.Tests
         /// </summary>
         public static string Answer(DialogResult answer)
         {
-            Form box = Wait.For(() => OpenForms().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible), "a message box");
+            return Answer(Wait.For(MessageBox, "a message box"), answer);
+        }
+
+        /// <summary>
+        /// Runs an action on the UI thread, answering OK to each message box it shows, and returns
+        /// their texts.
+        /// </summary>
+        public static string[] AnsweringMessages(Action action)
+        {
+            Task<bool> task = UiThread.Run(() =>
+            {
+                action();
+                return true;
+            });
+            List<string> texts = new List<string>();
+            while (!task.Wait(50))
+            {
+                Form box = MessageBox();
+                if (box != null)
+                {
+                    texts.Add(Answer(box, DialogResult.OK));
+                }
+            }
+            return texts.ToArray();
+        }
+
+        private static Form MessageBox()
+        {
+            return OpenForms().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible);
+        }
+
+        private static string Answer(Form box, DialogResult answer)
+        {
             string text = Reflect.Get<string>(box, "msgbox_text");
             box.Invoke((Action)(() => Reflect.Call(box, (answer == DialogResult.OK ? "Ok" : answer.ToString()) + "Click", null, EventArgs.Empty)));
             Wait.Until(() => !OpenForms().Contains(box), "the message box to close");

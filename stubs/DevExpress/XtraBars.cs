@@ -307,15 +307,12 @@ namespace DevExpress.XtraBars.Ribbon
         }
     }
 
-    public class RibbonPage : Component
+    /// <summary>
+    /// A part of the ribbon shown as a menu entry whose text is the part's caption.
+    /// </summary>
+    public abstract class RibbonMenuPart : Component
     {
         private readonly ToolStripMenuItem menu = new ToolStripMenuItem();
-        private readonly ItemCollection<RibbonPageGroup> groups;
-
-        public RibbonPage()
-        {
-            groups = new ItemCollection<RibbonPageGroup>(group => menu.DropDownItems.Add(group.Menu));
-        }
 
         internal ToolStripMenuItem Menu
         {
@@ -328,6 +325,16 @@ namespace DevExpress.XtraBars.Ribbon
         {
             get { return menu.Text; }
             set { menu.Text = value; }
+        }
+    }
+
+    public class RibbonPage : RibbonMenuPart
+    {
+        private readonly ItemCollection<RibbonPageGroup> groups;
+
+        public RibbonPage()
+        {
+            groups = new ItemCollection<RibbonPageGroup>(group => Menu.DropDownItems.Add(group.Menu));
         }
 
         public ItemCollection<RibbonPageGroup> Groups
@@ -336,27 +343,13 @@ namespace DevExpress.XtraBars.Ribbon
         }
     }
 
-    public class RibbonPageGroup : Component
+    public class RibbonPageGroup : RibbonMenuPart
     {
-        private readonly ToolStripMenuItem menu = new ToolStripMenuItem();
         private readonly ItemCollection<BarItem> itemLinks;
 
         public RibbonPageGroup()
         {
-            itemLinks = new ItemCollection<BarItem>(item => menu.DropDownItems.Add(item.CreateLink(true)));
-        }
-
-        internal ToolStripMenuItem Menu
-        {
-            get { return menu; }
-        }
-
-        public string Name { get; set; }
-
-        public string Text
-        {
-            get { return menu.Text; }
-            set { menu.Text = value; }
+            itemLinks = new ItemCollection<BarItem>(item => Menu.DropDownItems.Add(item.CreateLink(true)));
         }
 
         public ItemCollection<BarItem> ItemLinks

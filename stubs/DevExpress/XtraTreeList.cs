@@ -115,6 +115,7 @@ namespace DevExpress.XtraTreeList
         public void EndUnboundLoad()
         {
             EndUpdate();
+            AutoResizeColumns(ColumnHeaderAutoResizeStyle.ColumnContent);
         }
 
         public void AppendNode(object[] values, int parentId)

@@ -197,7 +197,7 @@ namespace dBadgeFirmwareUpgrade.Tests
         /// Runs an upgrade against the given port, answering the firmware question if one comes,
         /// until the history ends in the given line.
         /// </summary>
-        private static void Upgrade(Line line, string port, int checksumError, DialogResult answer, string lastLine)
+        private static void Upgrade(Line line, string port, int checksumError, DialogResult answer, string lastLine, string question = SRGeneral.Keys.NewerFirmwareQuestion)
         {
             using (SettingsFolder settings = new SettingsFolder())
             {
@@ -208,7 +208,7 @@ namespace dBadgeFirmwareUpgrade.Tests
                     program.Click("performUpgrade");
                     if (answer != DialogResult.None)
                     {
-                        Assert.Equal(SRGeneral.NewerFirmwareQuestion, RunningProgram.Answer(answer));
+                        Assert.Equal(SRGeneral.Keys.GetString(question), RunningProgram.Answer(answer));
                     }
                     program.WaitForHistory(lastLine);
                 }
@@ -225,12 +225,14 @@ namespace dBadgeFirmwareUpgrade.Tests
             }
         }
 
-        [Fact]
-        public void NoStopsTheUpgrade()
+        [Theory]
+        [InlineData("03.12", SRGeneral.Keys.SameFirmwareQuestion)]
+        [InlineData("03.20", SRGeneral.Keys.OlderFirmwareQuestion)]
+        public void NoToTheFirmwareQuestionStopsTheUpgrade(string firmware, string question)
         {
-            using (Line line = new Line())
+            using (Line line = new Line("--firmware", firmware))
             {
-                Upgrade(line, line.Port, 0, DialogResult.No, SRGeneral.AbortedByUser);
+                Upgrade(line, line.Port, 0, DialogResult.No, SRGeneral.AbortedByUser, question);
             }
         }
 

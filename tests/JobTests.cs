@@ -33,7 +33,8 @@ namespace dBadgeFirmwareUpgrade.Tests
                 string[] pages = program.Ui(() => program.Form.Controls.OfType<MenuStrip>().Single().Items.OfType<ToolStripMenuItem>().Select(m => m.Text).ToArray());
                 Assert.Equal(new[] { "Application", "Instrument" }, pages);
                 Assert.Equal(SRGeneral.SelectImagePath, program.Field<Control>("imageFilePath").Text);
-                Assert.False(program.Field<Control>("performUpgrade").Enabled);
+                // The button's state is set when the form goes idle.
+                Wait.Until(() => !program.Field<Control>("performUpgrade").Enabled, "Perform upgrade to be disabled", 5);
             }
         }
 

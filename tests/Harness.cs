@@ -201,10 +201,17 @@ namespace dBadgeFirmwareUpgrade.Tests
     {
         private static readonly BlockingCollection<Action> jobs = new BlockingCollection<Action>();
 
+        /// <summary>
+        /// A window of this thread that lives as long as the tests.
+        /// </summary>
+        private static Control keeper;
+
         static UiThread()
         {
             Thread thread = new Thread(() =>
             {
+                keeper = new Control();
+                keeper.CreateControl();
                 foreach (Action job in jobs.GetConsumingEnumerable())
                 {
                     job();
@@ -213,6 +220,24 @@ namespace dBadgeFirmwareUpgrade.Tests
             thread.IsBackground = true;
             thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
+        }
+
+        /// <summary>
+        /// Ends the message loop of a disposed main form. Mono posts the loop's quit message to
+        /// the main form's window and drops it when that window is gone before the message is
+        /// read, so the loop can outlive its form. The check runs on this thread after that quit
+        /// message, so a loop that it ended gets no second quit.
+        /// </summary>
+        public static void Quit(Task loop)
+        {
+            keeper.BeginInvoke((Action)(() =>
+            {
+                if (!loop.IsCompleted)
+                {
+                    MethodInfo post = typeof(Application).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethods(BindingFlags.NonPublic | BindingFlags.Static).Single(m => m.Name == "PostMessage" && m.GetParameters().Length == 4);
+                    post.Invoke(null, new object[] { keeper.Handle, Enum.ToObject(post.GetParameters()[1].ParameterType, 0x12), IntPtr.Zero, IntPtr.Zero });
+                }
+            }));
         }
 
         public static Task<T> Run<T>(Func<T> function)
@@ -367,7 +392,15 @@ namespace dBadgeFirmwareUpgrade.Tests
 
         public static T WaitForForm<T>() where T : Form
         {
-            return Wait.For(() => OpenForms().OfType<T>().FirstOrDefault(f => f.Visible), typeof(T).Name);
+            return Wait.For(() => OpenForms().OfType<T>().FirstOrDefault(Loaded), typeof(T).Name);
+        }
+
+        /// <summary>
+        /// Mono makes a form visible before its Load runs, and may run an Invoke in between.
+        /// </summary>
+        public static bool Loaded(Form form)
+        {
+            return form.Visible && Reflect.Get<bool>(form, "IsLoaded");
         }
 
         /// <summary>
@@ -403,7 +436,7 @@ namespace dBadgeFirmwareUpgrade.Tests
 
         private static Form MessageBox()
         {
-            return OpenForms().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible);
+            return OpenForms().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && Loaded(f));
         }
 
         private static string Answer(Form box, DialogResult answer)
@@ -431,11 +464,18 @@ namespace dBadgeFirmwareUpgrade.Tests
         /// </summary>
         public void Dispose()
         {
+            MainForm form = Reflect.Get<MainForm>(typeof(MainForm), "instance");
+            bool quit = false;
             for (int i = 0; i < 300 && !Ended; i++)
             {
                 foreach (Form open in OpenForms().Where(f => f.Visible && f.IsHandleCreated))
                 {
                     open.BeginInvoke((Action)open.Close);
+                }
+                if (!quit && form != null && form.IsDisposed)
+                {
+                    UiThread.Quit(main);
+                    quit = true;
                 }
                 Thread.Sleep(100);
             }

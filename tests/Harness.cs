@@ -447,7 +447,7 @@ namespace dBadgeFirmwareUpgrade.Tests
             return text;
         }
 
-        private static Form[] OpenForms()
+        public static Form[] OpenForms()
         {
             try
             {

@@ -63,7 +63,7 @@ namespace dBadgeFirmwareUpgrade.Tests
                 using (RunningProgram program = new RunningProgram(settings.Switch))
                 {
                     program.Click("browseImageFilePath");
-                    Form dialog = Wait.For(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => RunningProgram.Loaded(f) && !(f is MainForm)), "the file dialog");
+                    Form dialog = Wait.For(() => RunningProgram.OpenForms().FirstOrDefault(f => RunningProgram.Loaded(f) && !(f is MainForm)), "the file dialog");
                     dialog.Invoke((MethodInvoker)(() =>
                     {
                         ComboBox[] boxes = Controls(dialog).OfType<ComboBox>().Where(c => c.GetType() == typeof(ComboBox)).ToArray();

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using dBadgeFirmwareUpgrade.CommandLineModel;
 using dBadgeFirmwareUpgrade.ConversionModel;
@@ -78,6 +79,23 @@ namespace dBadgeFirmwareUpgrade.Tests
                 settings.Write("2", "mainForm/path=image.bin");
                 Assert.Equal(new[] { SRGeneral.ErrorLaterIniVersion }, Initialise(settings));
                 Assert.Equal("default", IniFile.ReadString("mainForm", "path", "default"));
+            }
+        }
+
+        [Fact]
+        public void AMalformedSettingsFileIsNeitherUsedNorOverwritten()
+        {
+            using (SettingsFolder settings = new SettingsFolder())
+            {
+                Directory.CreateDirectory(settings.Folder);
+                File.WriteAllText(settings.File, "<settings><section");
+                // As at a new start, no settings file has been accepted yet.
+                typeof(IniFile).GetField("initialised", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+                Assert.Single(Initialise(settings));
+
+                IniFile.WriteString("mainForm", "path", "image.bin");
+                Assert.True(IniFile.Write());
+                Assert.Equal("<settings><section", File.ReadAllText(settings.File));
             }
         }
 

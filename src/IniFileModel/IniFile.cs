@@ -210,16 +210,19 @@ namespace dBadgeFirmwareUpgrade.IniFileModel
             {
                 xmlDocument = new XmlDocument();
 
-                StreamReader sr = new StreamReader(path, encoding);
-                XmlTextReader r = new XmlTextReader(sr);
-                // With no resolver, no external DTDs or entities are fetched while loading.
-                r.XmlResolver = null;
-                xmlDocument.Load(r);
-                r.Close();
-                sr.Close();
+                using (StreamReader sr = new StreamReader(path, encoding))
+                using (XmlTextReader r = new XmlTextReader(sr))
+                {
+                    // With no resolver, no external DTDs or entities are fetched while loading.
+                    r.XmlResolver = null;
+                    xmlDocument.Load(r);
+                }
             }
             catch (Exception ex)
             {
+                // A document that failed to load has no root, so it is dropped and writes do
+                // nothing.
+                xmlDocument = null;
                 MessageBox.Show(ex.Message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
@@ -288,12 +291,18 @@ namespace dBadgeFirmwareUpgrade.IniFileModel
             try
             {
                 // Overwrites the file, using the same UTF-8 encoding that Read uses.
-                StreamWriter sw = new StreamWriter(path, false, encoding);
-                xmlDocument.Save(sw);
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(path, false, encoding))
+                {
+                    xmlDocument.Save(sw);
+                }
             }
             catch (Exception ex)
             {
+                // A partly written file is removed, so the next Read recreates it from the default.
+                if (File.Exists(path))
+                {
+                    File.Delete(path);
+                }
                 MessageBox.Show(ex.Message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }
@@ -313,21 +322,27 @@ namespace dBadgeFirmwareUpgrade.IniFileModel
                 // as "<ProductName>.IniFileModel.DefaultIniFile.xml". Both must match exactly.
                 Assembly assembly = Assembly.Load(productName);
 
-                Stream stream = assembly.GetManifestResourceStream(productName + ".IniFileModel.DefaultIniFile.xml");
-                XmlDocument document = new XmlDocument();
-                XmlTextReader reader = new XmlTextReader(stream);
-                reader.XmlResolver = null;
+                using (Stream stream = assembly.GetManifestResourceStream(productName + ".IniFileModel.DefaultIniFile.xml"))
+                using (XmlTextReader reader = new XmlTextReader(stream))
+                {
+                    XmlDocument document = new XmlDocument();
+                    reader.XmlResolver = null;
 
-                XmlTextWriter writer = new XmlTextWriter(path, encoding);
-                document.Load(reader);
-                // Loading and saving the resource writes the default settings out in UTF-8.
-                document.Save(writer);
-                reader.Close();
-                writer.Close();
-                stream.Close();
+                    using (XmlTextWriter writer = new XmlTextWriter(path, encoding))
+                    {
+                        document.Load(reader);
+                        // Loading and saving the resource writes the default settings out in UTF-8.
+                        document.Save(writer);
+                    }
+                }
             }
             catch (Exception ex)
             {
+                // A partly written file would fail to load at every start, so it is removed.
+                if (File.Exists(path))
+                {
+                    File.Delete(path);
+                }
                 MessageBox.Show(ex.Message, productName, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return false;
             }

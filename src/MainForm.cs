@@ -521,10 +521,9 @@ namespace dBadgeFirmwareUpgrade
                             if (result == DialogResult.Yes)        // upgrade is Yes
                             {
                                 double battery = form.ReadBatteryVoltage();
-                                // ReadBatteryVoltage returns 0, not a negative value, when it gets
-                                // no reply. A missing reply therefore ends in BATTERY_LOW below
-                                // unless the engineering switch is set.
-                                if ((battery >= 0) || (skipVersion))
+                                // ReadBatteryVoltage returns 0 when it gets no reply, which ends
+                                // in BATTERY_NO unless the engineering switch is set.
+                                if ((battery > 0) || (skipVersion))
                                 {
                                     ReportProgress((int)EProgressId.COMMUNICATION_PROGRESS, ECommunicationProgress.BATTERY_YES);
 

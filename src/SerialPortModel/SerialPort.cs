@@ -526,6 +526,11 @@ namespace dBadgeFirmwareUpgrade.SerialPortModel
 					// read as replies.
 					port.ClearTQ();
 					port.ClearRQ();
+				}
+				else
+				{
+					// A controller that returns without opening the port is a failed open.
+					success = false;
 				};
 			}
 			catch (Exception)

@@ -324,16 +324,14 @@ namespace dBadgeFirmwareUpgrade.IniFileModel
 
                 using (Stream stream = assembly.GetManifestResourceStream(productName + ".IniFileModel.DefaultIniFile.xml"))
                 using (XmlTextReader reader = new XmlTextReader(stream))
+                using (XmlTextWriter writer = new XmlTextWriter(path, encoding))
                 {
                     XmlDocument document = new XmlDocument();
                     reader.XmlResolver = null;
 
-                    using (XmlTextWriter writer = new XmlTextWriter(path, encoding))
-                    {
-                        document.Load(reader);
-                        // Loading and saving the resource writes the default settings out in UTF-8.
-                        document.Save(writer);
-                    }
+                    document.Load(reader);
+                    // Loading and saving the resource writes the default settings out in UTF-8.
+                    document.Save(writer);
                 }
             }
             catch (Exception ex)

@@ -477,7 +477,7 @@ namespace dBadgeFirmwareUpgrade
                         DialogResult result;
 
                         // engineering override skips the version and battery checks
-                        bool skipVersion = CommandLine.ParameterExists("engineering");
+                        bool skipVersion = CommandLine.ParameterExists(CommandLine.ENGINEERING_MODE);
 
                         // read the dBadge firmware to let the user know.
                         ReportProgress((int)EProgressId.COMMUNICATION_PROGRESS, ECommunicationProgress.LOOKING);           // just output the "looking..." msg
@@ -747,7 +747,7 @@ namespace dBadgeFirmwareUpgrade
             // read persistent data from last session
             //******************************************************
 
-            ImageFilePathText = IniFile.ReadString("mainForm", "path", SRGeneral.SelectImagePath);
+            ImageFilePathText = IniFile.ReadString(IniFile.MAIN_FORM, IniFile.PATH, SRGeneral.SelectImagePath);
         }
 
         #endregion
@@ -771,7 +771,7 @@ namespace dBadgeFirmwareUpgrade
             port.hideWarnings = false;
             // The ini value is split on commas here and joined with commas in FormClosed, so it
             // round-trips unchanged.
-            port.CommunicationSettings = IniFile.ReadString("communications", "settings", DEFAULT_SETTINGS).Split(',');
+            port.CommunicationSettings = IniFile.ReadString(IniFile.COMMUNICATIONS, IniFile.SETTINGS, DEFAULT_SETTINGS).Split(',');
             port.infraRed = true;
 
             //******************************************************
@@ -813,8 +813,8 @@ namespace dBadgeFirmwareUpgrade
             Application.Idle -= idleEventHandler;
             KillInstrumentCommunicationThread();
 
-            IniFile.WriteString("mainForm", "path", ImageFilePathText);
-            IniFile.WriteString("communications", "settings", String.Join(",", port.CommunicationSettings));
+            IniFile.WriteString(IniFile.MAIN_FORM, IniFile.PATH, ImageFilePathText);
+            IniFile.WriteString(IniFile.COMMUNICATIONS, IniFile.SETTINGS, String.Join(",", port.CommunicationSettings));
 
             if (IniFile.IsDirty)
             {
@@ -2552,7 +2552,7 @@ namespace dBadgeFirmwareUpgrade
                 // 30000 / 1000 = 30 polls of up to 1 s each, so the badge has about 30 s to
                 // confirm. Each poll adds one progress step, matching the 30 added in
                 // TotalNumberOfBlocks.
-                for (int i = 0; i < (int)ECommsTimeOut.FLASH_RX; i += 1000)
+                for (int i = 0; i < (int)ECommsTimeOut.FLASH_RX; i += (int)ECommsTimeOut.REPLY_RX)
                 {
                     SetProgress((int)TransferMembers.totalBlocksSent++);
 

@@ -45,8 +45,8 @@ namespace dBadgeFirmwareUpgrade.HelpModel
                 // Values follow the column order, Item then Description. A parent id of -1 makes
                 // each row a root node.
                 infoList.AppendNode(new object[] { dBadgeFirmwareUpgrade.Strings.SRGeneral.Application, Application.ProductName }, -1);
-                // The part number is a fixed literal, not taken from assembly metadata.
-                infoList.AppendNode(new object[] { dBadgeFirmwareUpgrade.Strings.SRGeneral.PartNumber, "193255A" }, -1);
+                // The part number is the drawing number, not taken from assembly metadata.
+                infoList.AppendNode(new object[] { dBadgeFirmwareUpgrade.Strings.SRGeneral.PartNumber, dBadgeFirmwareUpgrade.VersionModel.VersionClass.DRAWING_NUMBER }, -1);
                 infoList.AppendNode(new object[] { dBadgeFirmwareUpgrade.Strings.SRGeneral.Version, dBadgeFirmwareUpgrade.VersionModel.VersionClass.Version }, -1);
 			}
 			catch (Exception)

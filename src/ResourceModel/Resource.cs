@@ -7,6 +7,7 @@ using System.Reflection;
 using System.IO;
 using System.Threading;
 
+using dBadgeFirmwareUpgrade.CommandLineModel;
 using dBadgeFirmwareUpgrade.Strings;
 
 namespace dBadgeFirmwareUpgrade.ResourceModel
@@ -32,9 +33,9 @@ namespace dBadgeFirmwareUpgrade.ResourceModel
 			// If a language was passed via the command line, then try to
 			// set the application resources (string resources) to that
 			// language.
-			if (dBadgeFirmwareUpgrade.CommandLineModel.CommandLine.ParameterExists("language"))
+			if (CommandLine.ParameterExists(CommandLine.LANGUAGE))
 			{
-				string language = dBadgeFirmwareUpgrade.CommandLineModel.CommandLine.GetParameter("language");
+				string language = CommandLine.GetParameter(CommandLine.LANGUAGE);
 				CultureInfo origUICultureInfo = Thread.CurrentThread.CurrentUICulture;
 				CultureInfo origCultureInfo = Thread.CurrentThread.CurrentCulture;
 				try

@@ -22,10 +22,8 @@ namespace dBadgeFirmwareUpgrade.VersionModel
             get
             {
                 // A development number of "00" drops the suffix, giving "193.255-01". Any other
-                // value gives "193.255-01.06". The literals here copy the constants above and do
-                // not follow changes made to them.
-                string developmentNumber = "06";
-                return ("193." + ((developmentNumber == "00") ? "255-01" : "255-01.06"));
+                // value gives "193.255-01.06".
+                return (PROJECT_NUMBER + "." + ((DEVELOPMENT_NUMBER == "00") ? SHORT_VERSION_NUMBER : LONG_VERSION_NUMBER));
             }
         }
     }

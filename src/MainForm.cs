@@ -394,14 +394,10 @@ namespace dBadgeFirmwareUpgrade
                 // completion sets it.
                 get
                 {
-                    ECommunicationMode rv;
-
                     lock (locker)
                     {
-                        rv = communicationMode;
+                        return communicationMode;
                     }
-
-                    return rv;
                 }
 
                 set
@@ -1148,15 +1144,11 @@ namespace dBadgeFirmwareUpgrade
         {
             get
             {
-                bool rv;
-
                 // Locked because the UI thread sets the flag and the worker reads it.
                 lock (locker)
                 {
-                    rv = cancelClicked;
+                    return cancelClicked;
                 }
-
-                return rv;
             }
 
             set
@@ -1687,7 +1679,7 @@ namespace dBadgeFirmwareUpgrade
             // Covers everything but the last two bytes, 20 or 134, both even so the word pairing
             // holds. The result goes low byte first into the last two bytes, which are the
             // COMMAND_CS_1/2 offsets or their _BIG forms.
-            cs = (uint)CalcCheckSum(block, (block.Length - 2));
+            cs = CalcCheckSum(block, (block.Length - 2));
             block[block.Length - 2] = (byte)(cs);
             block[block.Length - 1] = (byte)(cs >> 8);
 
@@ -1821,13 +1813,11 @@ namespace dBadgeFirmwareUpgrade
             // wait for tx queue to flush
             //******************************************************
 
-            long valu;
-            DateTime dt = DateTime.Now;
             // 50,000,000 ticks of 100 ns are 5 s. The wait ends early once the transmit queue is
             // empty.
-            valu = dt.Ticks + 50000000;
+            long deadline = DateTime.Now.Ticks + 50000000;
 
-            while (DateTime.Now.Ticks < valu)
+            while (DateTime.Now.Ticks < deadline)
             {
                 if (port.BytesUsedTQ <= 0)
                 {
@@ -1914,14 +1904,10 @@ namespace dBadgeFirmwareUpgrade
         {
             get
             {
-                string rv;
-
                 lock (locker)
                 {
-                    rv = currentFirmware;
+                    return currentFirmware;
                 }
-
-                return rv;
             }
 
             set
@@ -2369,15 +2355,15 @@ namespace dBadgeFirmwareUpgrade
 
                 ChecksumAreaOfFile(reader, start, end, ref checksum);
 
-                start = (UInt32)(start + 4);
+                start = start + 4;
                 // 121 bytes rounded up to whole words gives 61 words, the bytes from B+4 to B+125.
-                end = (UInt32)(start + 121);
+                end = start + 121;
                 ChecksumAreaOfFile(reader, start, end, ref checksum);
 
                 // 4 + 508 = 512, so this area starts at B+512. 48639 bytes round up to 24320
                 // words, ending at B+49151.
-                start = (UInt32)(start + 508);
-                end = (UInt32)(start + 48639);
+                start = start + 508;
+                end = start + 48639;
                 ChecksumAreaOfFile(reader, start, end, ref checksum);
 
                 // The words of all three areas together must sum to 0 modulo 65536 for the file to

@@ -31,12 +31,11 @@ namespace dBadgeFirmwareUpgrade.ConversionModel
             // Bytes above 0x7F decode as '?'.
             System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
             String stringVal = encoding.GetString(bytes);
-            String byteVal = stringVal;
             char[] charTrim = new char[1];
 			// char to search for
 			charTrim[0] = '\0';
 			// Remove all terminating NULLs
-			stringVal = byteVal.TrimEnd(charTrim);
+			stringVal = stringVal.TrimEnd(charTrim);
 
 			return stringVal;
         }

@@ -65,7 +65,7 @@ namespace dBadgeFirmwareUpgrade.SerialPortModel
 						serialPorts.Properties.Items.Add(new DevExpress.XtraEditors.Controls.ComboBoxItem(idx));
 					};
 
-					if (portsAvailable) serialPorts.EditValue = (string) settings[0];
+					if (portsAvailable) serialPorts.EditValue = settings[0];
 
 					// Are we automatically detecting the USB adaptor?
 					autoDetect.Checked = (settings[1] == "Y" ? true : false);

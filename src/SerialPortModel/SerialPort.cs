@@ -117,7 +117,7 @@ namespace dBadgeFirmwareUpgrade.SerialPortModel
 				{
 					case EParity.PARITY_NONE:
 					{
-						port.Parity = (SciCom.PortController.ParityValue) SciCom.PortController.ParityValue.newNone;
+						port.Parity = SciCom.PortController.ParityValue.newNone;
 						break;
 					}
 				};
@@ -137,7 +137,7 @@ namespace dBadgeFirmwareUpgrade.SerialPortModel
 				{
 					case EDataBits.DATABITS_8:
 					{
-						port.DataBits = (short) 8;
+						port.DataBits = 8;
 						break;
 					}
 				};

@@ -481,9 +481,7 @@ namespace dBadgeFirmwareUpgrade.Strings
         /// </summary>
         internal static string BadLanguage(string language)
         {
-            string fstr = Keys.BadLanguage;
-            object[] objectArray1 = new object[] { language };
-            return Keys.GetString(fstr, objectArray1);
+            return Keys.GetString(Keys.BadLanguage, language);
         }
 
         /// <summary>
@@ -493,9 +491,7 @@ namespace dBadgeFirmwareUpgrade.Strings
         /// </summary>
         internal static string BatteryTooLow(double limit)
         {
-            string fstr = Keys.BatteryTooLow;
-            object[] objectArray1 = new object[] { limit };
-            return Keys.GetString(fstr, objectArray1);
+            return Keys.GetString(Keys.BatteryTooLow, limit);
         }
 
         /// <summary>

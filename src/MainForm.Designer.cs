@@ -46,7 +46,7 @@ namespace dBadgeFirmwareUpgrade
             this.fileGroup = new DevExpress.XtraBars.Ribbon.RibbonPageGroup();
             this.helpGroup = new DevExpress.XtraBars.Ribbon.RibbonPageGroup();
             this.instrumentPage = new DevExpress.XtraBars.Ribbon.RibbonPage();
-            this.optionsPage = new DevExpress.XtraBars.Ribbon.RibbonPageGroup();
+            this.optionsGroup = new DevExpress.XtraBars.Ribbon.RibbonPageGroup();
             this.ribbonStatusBar = new DevExpress.XtraBars.Ribbon.RibbonStatusBar();
             this.clientPanel = new DevExpress.XtraEditors.PanelControl();
             this.statusGroup = new DevExpress.XtraEditors.GroupControl();
@@ -162,15 +162,15 @@ namespace dBadgeFirmwareUpgrade
             // instrumentPage
             // 
             this.instrumentPage.Groups.AddRange(new DevExpress.XtraBars.Ribbon.RibbonPageGroup[] {
-            this.optionsPage});
+            this.optionsGroup});
             this.instrumentPage.Name = "instrumentPage";
             this.instrumentPage.Text = "Instrument";
             // 
-            // optionsPage
+            // optionsGroup
             // 
-            this.optionsPage.ItemLinks.Add(this.communicationItem);
-            this.optionsPage.Name = "optionsPage";
-            this.optionsPage.Text = "Options";
+            this.optionsGroup.ItemLinks.Add(this.communicationItem);
+            this.optionsGroup.Name = "optionsGroup";
+            this.optionsGroup.Text = "Options";
             // 
             // ribbonStatusBar
             // 
@@ -315,7 +315,7 @@ namespace dBadgeFirmwareUpgrade
         private DevExpress.XtraEditors.SimpleButton performUpgrade;
         private DevExpress.XtraBars.BarButtonItem communicationItem;
         private DevExpress.XtraBars.Ribbon.RibbonPage instrumentPage;
-        private DevExpress.XtraBars.Ribbon.RibbonPageGroup optionsPage;
+        private DevExpress.XtraBars.Ribbon.RibbonPageGroup optionsGroup;
         private DevExpress.XtraEditors.MemoEdit statusHistory;
         private DevExpress.XtraEditors.Repository.RepositoryItemProgressBar statusBarProgressBar;
         private DevExpress.XtraBars.BarButtonItem statusCancelItem;

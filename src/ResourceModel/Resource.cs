@@ -20,7 +20,7 @@ namespace dBadgeFirmwareUpgrade.ResourceModel
 	{
 		private static ResourceManager stringResources;
 
-		private static Assembly ass ;
+		private static Assembly assembly;
 
 		public Resource ()
 		{
@@ -56,7 +56,7 @@ namespace dBadgeFirmwareUpgrade.ResourceModel
 			};
 
 			stringResources = new ResourceManager(Application.ProductName + ".Resources.Strings", typeof(Resource).Assembly);
-			ass = Assembly.Load(Application.ProductName);
+			assembly = Assembly.Load(Application.ProductName);
 		}
 
 		#region Getter methods
@@ -80,7 +80,7 @@ namespace dBadgeFirmwareUpgrade.ResourceModel
 				// Resource names are prefixed with the product name, so
 				// "Icons.ApplicationIcon.ico" is looked up as
 				// "<ProductName>.Icons.ApplicationIcon.ico".
-				iostr = ass.GetManifestResourceStream(Application.ProductName + "." + path);
+				iostr = assembly.GetManifestResourceStream(Application.ProductName + "." + path);
 				if (iostr != null)
 				{
 					// The stream is not disposed, because GDI+ needs it open for as long as the
@@ -111,7 +111,7 @@ namespace dBadgeFirmwareUpgrade.ResourceModel
 
 			try
 			{
-				iostr = ass.GetManifestResourceStream(Application.ProductName + "." + path);
+				iostr = assembly.GetManifestResourceStream(Application.ProductName + "." + path);
 				if (iostr != null)
 				{
 					img = new Cursor(iostr);
@@ -140,7 +140,7 @@ namespace dBadgeFirmwareUpgrade.ResourceModel
 
 			try
 			{
-				iostr = ass.GetManifestResourceStream(Application.ProductName + "." + path);
+				iostr = assembly.GetManifestResourceStream(Application.ProductName + "." + path);
 				if (iostr != null)
 				{
 					img = new Icon(iostr);

@@ -60,9 +60,9 @@ namespace dBadgeFirmwareUpgrade.SerialPortModel
 						portsAvailable = false;
 					};
 
-					foreach(string idx in tempCol )
+					foreach(string portName in tempCol )
 					{
-						serialPorts.Properties.Items.Add(new DevExpress.XtraEditors.Controls.ComboBoxItem(idx));
+						serialPorts.Properties.Items.Add(new DevExpress.XtraEditors.Controls.ComboBoxItem(portName));
 					};
 
 					if (portsAvailable) serialPorts.EditValue = settings[0];

@@ -11,7 +11,8 @@ using Xunit;
 namespace dBadgeFirmwareUpgrade.Tests
 {
     /// <summary>
-    /// One test a job, each through the program as its users start it.
+    /// One test for each thing a user does with the program, each run through the program as its
+    /// users start it.
     /// </summary>
     public class JobTests
     {

@@ -13,7 +13,7 @@ using Xunit;
 namespace dBadgeFirmwareUpgrade.Tests
 {
     /// <summary>
-    /// The rules, branches and error paths that the jobs rest on.
+    /// The rules, branches and error paths beneath what the program does for its users.
     /// </summary>
     public class RuleTests
     {

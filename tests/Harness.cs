@@ -65,9 +65,13 @@ namespace dBadgeFirmwareUpgrade.Tests
             throw new MissingMemberException(name);
         }
 
+        /// <summary>
+        /// Sets an instance field, or a static field when the owner is a Type.
+        /// </summary>
         public static void Set(object owner, string name, object value)
         {
-            owner.GetType().GetField(name, Any).SetValue(owner, value);
+            Type type = owner as Type ?? owner.GetType();
+            type.GetField(name, Any).SetValue(owner is Type ? null : owner, value);
         }
 
         public static object Call(object owner, string name, params object[] args)
@@ -268,7 +272,7 @@ namespace dBadgeFirmwareUpgrade.Tests
         public RunningProgram(params string[] args)
         {
             // Each start makes a new main form, as a new process would.
-            typeof(MainForm).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            Reflect.Set(typeof(MainForm), "instance", null);
             main = UiThread.Run(() =>
             {
                 CultureInfo culture = Thread.CurrentThread.CurrentCulture;

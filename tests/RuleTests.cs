@@ -1,7 +1,6 @@
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using dBadgeFirmwareUpgrade.CommandLineModel;
 using dBadgeFirmwareUpgrade.ConversionModel;
@@ -90,7 +89,7 @@ namespace dBadgeFirmwareUpgrade.Tests
                 Directory.CreateDirectory(settings.Folder);
                 File.WriteAllText(settings.File, "<settings><section");
                 // As at a new start, no settings file has been accepted yet.
-                typeof(IniFile).GetField("initialised", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+                Reflect.Set(typeof(IniFile), "initialised", false);
                 Assert.Single(Initialise(settings));
 
                 IniFile.WriteString("mainForm", "path", "image.bin");
